@@ -1,0 +1,27 @@
+using System.Runtime.Serialization;
+
+namespace DrabeNo.Models
+{
+    /// <summary>
+    /// Coding group carrying only the name of its task; the rest comes from Group.
+    /// </summary>
+    [DataContract]
+    public class Codinggroup : Group
+    {
+        private string task;
+
+        [DataMember]
+        public string Task
+        {
+            get
+            {
+                return this.task;
+            }
+            set
+            {
+                this.task = value;
+            }
+        }
+
+    }
+}

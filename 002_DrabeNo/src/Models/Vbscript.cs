@@ -1,0 +1,15 @@
+using System;
+
+namespace DrabeNo.Models
+{
+    /// <summary>
+    /// Script task kind with a fixed type code; the private constructor means only code inside this
+    /// class can create one.
+    /// </summary>
+    public class Vbscript : Task
+    {
+        private Vbscript() : base(){
+            this.Type = 72;
+        }
+    }
+}
