@@ -118,7 +118,7 @@ namespace DrabeNo
             {
                 short ret = 0;
                 Message msg = new Message() { text = message, rep = false, sid = 0, time = DateTime.Now.ToString("ddMMyyyyHHmmss") };
-                String msgpl = msg.objectToPL();
+                String msgpl = objectToPL(msg);
 
                 String recpl = "";
                 int i = 0;
@@ -593,6 +593,7 @@ namespace DrabeNo
 
         public Configuration GetTalvavanConfiguration()
         {
+            checkThread();
             return sckHndl.socket.Configuration;
         }
 
@@ -713,6 +714,7 @@ namespace DrabeNo
         public short GetRequestProgress(long qid, ref int progress)
         {
             #region function code
+            checkThread();
             short ret = 0;
             bool flag = false;
             foreach (TalvavanRequest rq in sckHndl.socket.Requests)
@@ -734,6 +736,7 @@ namespace DrabeNo
         /// <param name="qid">Request ID</param>
         public short GetTalvavanRequest(long qid, bool destroy, ref TalvavanRequest req)
         {
+            checkThread();
             bool flag = false;
             short ret = 0;
             foreach (TalvavanRequest rq in sckHndl.socket.Requests)
@@ -1566,6 +1569,35 @@ namespace DrabeNo
                             rsp.Response = lw;
                         }
                     }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(rsp));
+            return new MemoryStream(bytes);
+        }
+
+        public Stream Objects(Stream JSONdataStream)
+        {
+            JSONResponse rsp = new JSONResponse();
+            try
+            {
+                StreamReader dataInputStream = new StreamReader(JSONdataStream);
+                string jsondata = dataInputStream.ReadToEnd();
+                if (jsondata.StartsWith("data="))
+                {
+                    jsondata = jsondata.Substring(5);
+                }
+                JSONRequest request = JsonConvert.DeserializeObject<JSONRequest>(jsondata);
+                rsp.Request = request;
+
+                if (request.Command == "LstAgents")
+                {
+                    string token = (string)request.Arguments["Token"];
+                    List<Agent> objLst = new List<Agent>();
+                    rsp.Result = GetAgents(token, request.Arguments["Ids"].ToObject<int[]>(), request.Arguments["Properties"].ToObject<string[]>(), null, ref objLst);
+                    rsp.Response = objLst;
                 }
             }
             catch (Exception)

@@ -1,11 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Timers;
-using DrabeNo.ccaws;
-using DrabeNo.Library;
 using System.Threading;
-using DrabeNo.Config;
-using ContactCenter.AsyncSocketEx;
+using ContactCenter;
 
 namespace DrabeNo.Helpers
 {
@@ -182,7 +179,7 @@ namespace DrabeNo.Helpers
  
 
         //  Function to send talvavan commands
-        public TalvavanRequest sendQuery(string command, string[] pars, int[] pCount, short cmdType, bool waitfor, int tmout, string oType, long fid = -1)
+        public TalvavanRequest sendQuery(string command, string[] pars, int[] pCount, short cmdType, bool waitfor, int tmout, string oType = "", long fid = -1)
         {
             bool isTimeout = false;
             // Waits in one second steps for up to Timeout milliseconds, and returns null if the

@@ -26,5 +26,9 @@ namespace DrabeNo.JSONHelpers
                 args = value;
             }
         }
+
+        public int Id { get; set; }
+
+        public bool Finished { get; set; }
     }
 }

@@ -40,6 +40,12 @@ namespace DrabeNo.Models {
             set { desc = value; }
         }
 
+        [XmlIgnore]
+        public short TypeOfElement { get; set; }
+
+        [XmlIgnore]
+        public string ElementName { get; set; }
+
         /// <summary>
         /// Builds an element named after otype plus "s" ("es" for EmailBox). A null ids array
         /// yields ids="*"; an empty array yields no ids attribute at all.

@@ -6,7 +6,7 @@ namespace DrabeNo.Models
     /// CAPI group carrying only the name of its task; the rest comes from Group.
     /// </summary>
     [DataContract]
-    public class Capigroup : Group
+    public class CapiGroup : Group
     {
         private string task;
 

@@ -6,7 +6,7 @@ namespace DrabeNo.Models
     /// Coding group carrying only the name of its task; the rest comes from Group.
     /// </summary>
     [DataContract]
-    public class Codinggroup : Group
+    public class CodingGroup : Group
     {
         private string task;
 

@@ -6,9 +6,9 @@ namespace DrabeNo.Models
     /// Script task kind with a fixed type code; the private constructor means only code inside this
     /// class can create one.
     /// </summary>
-    public class Ctscript : Task
+    public class CTScript : Task
     {
-        private Ctscript() : base(){
+        private CTScript() : base(){
             this.Type = 73;
         }
     }

@@ -7,7 +7,7 @@ namespace DrabeNo.Models
     /// work. Every property is a DataMember, so renaming one breaks existing clients.
     /// </summary>
     [DataContract]
-    public class Inboundgroup : Group
+    public class InboundGroup : Group
     {
         private bool autoallocation;
         private int minininbound;

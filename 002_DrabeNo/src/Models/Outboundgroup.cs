@@ -7,7 +7,7 @@ namespace DrabeNo.Models
     /// new field needs the attribute to reach clients.
     /// </summary>
     [DataContract]
-    public class Outboundgroup : Group
+    public class OutboundGroup : Group
     {
         private string task;
         private string cli;

@@ -9,7 +9,7 @@ namespace DrabeNo.Models
         public Report()
         {
             base.Id = 1;
-            base.TypeOfElement = (short)DrabeNo.Enums.ElementType.REPORT;
+            base.TypeOfElement = (short)DrabeNo.Enums.ObjectType.REPORT;
             base.ElementName = "REPORT";
         }
 

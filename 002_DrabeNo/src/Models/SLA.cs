@@ -6,12 +6,12 @@ namespace DrabeNo.Models
     /// <summary>
     /// Adds no members; all serialized fields come from BaseObject.
     /// </summary>
-    public class SLA : BaseObject
+    public class Sla : BaseObject
     {
         /// <summary>
         /// Explicit public parameterless constructor, usable by serializers.
         /// </summary>
-        public SLA()
+        public Sla()
         {
         }
     }

@@ -1,0 +1,331 @@
+/*
+ * Plain stand-in for the TALVAVAN contact-center server, which commands other machines and is not
+ * rebuilt here. It keeps users, tokens, objects, locks, observers and report runs in memory,
+ * serves installer files from a folder and answers the commands that the back end sends.
+ *
+ * Wire framing, shared with stubs/AsyncSocketEx (the native socket library's stand-in):
+ *   frame   = header payload
+ *   header  = <payload length in bytes, decimal> TAB <command> { TAB <field> } LF   (UTF-8)
+ *   payload = that many raw bytes (0 for a text command)
+ * A query is   0 TAB <command> TAB <request id> { TAB <argument> } LF
+ * its answer   <n> TAB <command> TAB <request id> { TAB <field> } LF <n bytes>
+ * Text that may hold TAB or LF travels safe: each control character c is sent as U+0080 + c.
+ * On connect the server greets with  0 TAB STARTS TAB <its time in seconds since 1970> LF.
+ */
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using Force.Crc32;
+
+namespace TalvavanServer
+{
+    public class Server
+    {
+        const int SessionSeconds = 3600;
+
+        [DllImport("AsyncSocketEx.dll", EntryPoint = "EncryptString")]
+        static extern void _EncryptString([MarshalAs(UnmanagedType.LPWStr)] string inputStr, IntPtr outputStr, Int32 nLengthInBytes);
+
+        /// <summary>
+        /// The same transform as the back end applies to passwords, from the same native library.
+        /// </summary>
+        public static string Encrypt(string text)
+        {
+            IntPtr buffer = Marshal.AllocHGlobal(256);
+            _EncryptString(text ?? "", buffer, 256);
+            string result = Marshal.PtrToStringAnsi(buffer);
+            Marshal.FreeHGlobal(buffer);
+            return result;
+        }
+
+        class Run
+        {
+            public Connection Conn;
+            public string Id;
+            public bool Stopped;
+        }
+
+        class Connection
+        {
+            public NetworkStream Stream;
+            public string Host;
+        }
+
+        private TcpListener listener;
+        private readonly object state = new object();
+        private readonly Dictionary<string, List<XElement>> objects = new Dictionary<string, List<XElement>>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, KeyValuePair<string, DateTime>> tokens = new Dictionary<string, KeyValuePair<string, DateTime>>();
+        private readonly Dictionary<string, string> locks = new Dictionary<string, string>();
+        private readonly Dictionary<string, HashSet<string>> observers = new Dictionary<string, HashSet<string>>();
+        private readonly Dictionary<string, Run> runs = new Dictionary<string, Run>();
+        private readonly Random random = new Random();
+        private long nextId = 1;
+
+        public string InstallerFolder;
+        public string ResultFolder;
+        public readonly List<string> Messages = new List<string>();
+        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+        /// <summary>
+        /// users: lines "Id;UserName;Password"; reports: an XML file of &lt;Report&gt; elements
+        /// with their &lt;ReportParam&gt; children; installers: a folder of application files.
+        /// </summary>
+        public static Server Start(int port, string usersFile, string reportsFile, string installerFolder)
+        {
+            Server server = new Server();
+            server.InstallerFolder = installerFolder;
+            server.ResultFolder = Path.Combine(Path.GetTempPath(), "talvavan-results-" + Process.GetCurrentProcess().Id + "-" + port);
+            Directory.CreateDirectory(server.ResultFolder);
+            foreach (string line in File.ReadAllLines(usersFile))
+            {
+                string[] user = line.Split(';');
+                if (user.Length < 3 || line.StartsWith("#"))
+                    continue;
+                server.Store(new XElement("Agent", new XAttribute("Id", user[0]), new XAttribute("Name", user[1]),
+                    new XAttribute("UserName", user[1]), new XAttribute("EncrPwd", Encrypt(user[2]))));
+            }
+            if (reportsFile != null && File.Exists(reportsFile))
+                foreach (XElement report in XDocument.Load(reportsFile).Root.Elements("Report"))
+                    server.Store(report);
+            server.listener = new TcpListener(IPAddress.Loopback, port);
+            server.listener.Start();
+            new Thread(server.Accept) { IsBackground = true }.Start();
+            return server;
+        }
+
+        public void Stop()
+        {
+            listener.Stop();
+        }
+
+        public static void Main(string[] args)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            int port = args.Length > 0 ? Convert.ToInt32(args[0]) : 8700;
+            Server server = Start(port,
+                args.Length > 1 ? args[1] : Path.Combine(dir, "users.txt"),
+                args.Length > 2 ? args[2] : Path.Combine(dir, "reports.xml"),
+                args.Length > 3 ? args[3] : Path.Combine(dir, "installers"));
+            Console.WriteLine("TALVAVAN stand-in listening on 127.0.0.1:{0}", server.Port);
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        private void Store(XElement obj)
+        {
+            lock (state)
+            {
+                List<XElement> list;
+                if (!objects.TryGetValue(obj.Name.LocalName, out list))
+                    objects[obj.Name.LocalName] = list = new List<XElement>();
+                long id = (long?)obj.Attribute("Id") ?? 0;
+                if (id <= 0)
+                    obj.SetAttributeValue("Id", id = nextId);
+                nextId = Math.Max(nextId, id + 1);
+                list.Add(obj);
+            }
+        }
+
+        private List<XElement> Objects(string type)
+        {
+            lock (state)
+            {
+                List<XElement> list;
+                return objects.TryGetValue(type, out list) ? new List<XElement>(list) : new List<XElement>();
+            }
+        }
+
+        private XElement Find(string type, string id)
+        {
+            return Objects(type).FirstOrDefault(o => (string)o.Attribute("Id") == id);
+        }
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient client = listener.AcceptTcpClient();
+                    new Thread(Serve) { IsBackground = true }.Start(client);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Serve(object o)
+        {
+            TcpClient client = (TcpClient)o;
+            client.NoDelay = true;
+            Connection conn = new Connection() { Stream = client.GetStream(), Host = ((IPEndPoint)client.Client.LocalEndPoint).Address.ToString() };
+            try
+            {
+                Send(conn, "STARTS", new[] { DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() });
+                while (true)
+                {
+                    string[] fields = ReadFrame(conn.Stream);
+                    if (fields == null)
+                        break;
+                    if (fields.Length < 2)
+                        continue;
+                    string[] args = fields.Skip(2).Select(Unsafe).ToArray();
+                    byte[] bytes = null;
+                    string[] answer = Answer(conn, fields[0], fields[1], args, ref bytes);
+                    if (answer != null)
+                        Send(conn, fields[0], new[] { fields[1] }.Concat(answer).ToArray(), bytes);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("connection ended: {0}", e.Message);
+            }
+            client.Close();
+        }
+
+        /// <summary>
+        /// Reads one frame and returns its command and fields; null when the peer has gone.
+        /// </summary>
+        private static string[] ReadFrame(Stream stream)
+        {
+            List<byte> header = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) != '\n')
+            {
+                if (b < 0)
+                    return null;
+                header.Add((byte)b);
+            }
+            string[] fields = Encoding.UTF8.GetString(header.ToArray()).Split('\t');
+            int length = Convert.ToInt32(fields[0]);
+            byte[] payload = new byte[length];
+            for (int read = 0; read < length;)
+                read += stream.Read(payload, read, length - read);
+            return fields.Skip(1).ToArray();
+        }
+
+        private static void Send(Connection conn, string command, string[] fields, byte[] payload = null)
+        {
+            payload = payload ?? new byte[0];
+            string header = payload.Length + "\t" + command + string.Concat(fields.Select(f => "\t" + Safe(f))) + "\n";
+            byte[] head = Encoding.UTF8.GetBytes(header);
+            lock (conn)
+            {
+                conn.Stream.Write(head, 0, head.Length);
+                conn.Stream.Write(payload, 0, payload.Length);
+            }
+        }
+
+        public static string Safe(string text)
+        {
+            return new string((text ?? "").Select(c => c < 0x20 ? (char)(0x80 + c) : c).ToArray());
+        }
+
+        public static string Unsafe(string text)
+        {
+            return new string(text.Select(c => c >= 0x80 && c < 0xA0 ? (char)(c - 0x80) : c).ToArray());
+        }
+
+        /// <summary>
+        /// The agent id of a token still in its session, or null.
+        /// </summary>
+        private string Agent(string token)
+        {
+            lock (state)
+            {
+                KeyValuePair<string, DateTime> session;
+                if (tokens.TryGetValue(token, out session) && session.Value > DateTime.Now)
+                    return session.Key;
+                return null;
+            }
+        }
+
+        private string Login(XElement agent, string encPass)
+        {
+            if (agent == null || (string)agent.Attribute("EncrPwd") != encPass)
+                return null;
+            string token;
+            lock (state)
+            {
+                token = random.Next().ToString("X8") + random.Next().ToString("X8");
+                tokens[token] = new KeyValuePair<string, DateTime>((string)agent.Attribute("Id"), DateTime.Now.AddSeconds(SessionSeconds));
+            }
+            return token;
+        }
+
+        private string[] Answer(Connection conn, string command, string id, string[] a, ref byte[] bytes)
+        {
+            string token = a.Length > 0 ? a[0] : "";
+            switch (command)
+            {
+                case "ALOGIN":
+                case "ULOGIN":
+                    {
+                        XElement agent = Objects("Agent").FirstOrDefault(o => (string)o.Attribute(command == "ALOGIN" ? "Id" : "UserName") == a[0]);
+                        string newToken = Login(agent, a[1]);
+                        return newToken == null ? new[] { agent == null ? "-2" : "-22" } : new[] { "0", newToken };
+                    }
+                case "KALIVE":
+                    return new[] { Agent(token) != null ? "0" : "-1" };
+                case "ALOGOF":
+                    lock (state)
+                        return new[] { tokens.Remove(token) ? "0" : "-1" };
+                case "SESREM":
+                    lock (state)
+                    {
+                        if (Agent(token) == null)
+                            return new[] { "-1" };
+                        return new[] { "0", ((long)(tokens[token].Value - DateTime.Now).TotalSeconds).ToString() };
+                    }
+                case "LSTOAG":
+                    return new[] { "0", List("Agents", Objects("Agent").Select(o => new XElement(o.Name, o.Attributes().Where(t => t.Name != "EncrPwd")))) };
+            }
+
+            string agentId = Agent(token);
+            if (agentId == null)
+                return new[] { "-1" };
+            switch (command)
+            {
+                case "SNDMSG":
+                    lock (Messages)
+                        Messages.Add(string.Format("from {0} to {1}: {2}", agentId, a[2], a[1]));
+                    Console.WriteLine("message from agent {0} to {1}: {2}", agentId, a[2], a[1]);
+                    return new[] { "0" };
+                case "LISAGE":
+                    return new[] { Find("Agent", a[1]) != null ? "0" : "-2" };
+                case "SEE-IN":
+                    if (Find("Agent", a[1]) == null)
+                        return new[] { "-2", a[1], "", "0", "0" };
+                    lock (state)
+                        return new[] { "0", a[1], conn.Host, (Port + (a[2] == "1" ? 1 : 2)).ToString(), random.Next(100000, 999999).ToString() };
+                case "RGOBSV":
+                    lock (state)
+                    {
+                        if (!observers.ContainsKey(token))
+                            observers[token] = new HashSet<string>();
+                        observers[token].Add(a[1]);
+                        return new[] { "0" };
+                    }
+                case "UNOBSV":
+                    lock (state)
+                        return new[] { observers.ContainsKey(token) && observers[token].Remove(a[1]) ? "0" : "-2" };
+            }
+            return null;
+        }
+
+        private static string List(string name, IEnumerable<XElement> items)
+        {
+            return new XElement(name, items).ToString(SaveOptions.DisableFormatting);
+        }
+    }
+}
