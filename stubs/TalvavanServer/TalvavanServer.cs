@@ -319,8 +319,101 @@ namespace TalvavanServer
                 case "UNOBSV":
                     lock (state)
                         return new[] { observers.ContainsKey(token) && observers[token].Remove(a[1]) ? "0" : "-2" };
+                case "LSTOBJ":
+                    return ListObjects(XElement.Parse(a[1]));
+                case "UPDOBJ":
+                    return UpdateObject(token, XDocument.Parse(a[1]).Root);
+                case "RQLOCK":
+                case "UNLOCK":
+                    return Lock(token, a[1], a[2], command == "RQLOCK");
+                case "CRESUR":
+                    {
+                        XElement survey = new XElement("Survey");
+                        foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(a[1], "(\\w+) = \"([^\"]*)\""))
+                            survey.SetAttributeValue(m.Groups[1].Value, m.Groups[2].Value);
+                        survey.SetAttributeValue("Id", null);
+                        Store(survey);
+                        return new[] { "0", (string)survey.Attribute("Id") };
+                    }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Reads a request such as &lt;Agents ids="1,2"&gt;&lt;Agent Name=""&gt;&lt;Skills /&gt;&lt;/Agent&gt;&lt;/Agents&gt;:
+        /// ids "*" is all, no ids none; named properties keep only those attributes besides Id, and
+        /// child elements come only where a setting names them.
+        /// </summary>
+        private string[] ListObjects(XElement request)
+        {
+            string list = request.Name.LocalName;
+            string type = list.Substring(0, list.Length - (list.EndsWith("Boxes") ? 2 : 1));
+            string ids = (string)request.Attribute("ids");
+            XElement asked = request.Elements().FirstOrDefault();
+            List<string> wanted = ids == "*" ? null : (ids ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            IEnumerable<XElement> found = Objects(type).Where(o => wanted == null || wanted.Contains((string)o.Attribute("Id")))
+                .Select(o => new XElement(o.Name,
+                    o.Attributes().Where(t => asked == null || !asked.Attributes().Any() || t.Name == "Id" || asked.Attribute(t.Name) != null),
+                    o.Elements().Where(e => asked != null && asked.Element(e.Name) != null)));
+            return new[] { "0", List(list, found) };
+        }
+
+        /// <summary>
+        /// Stores a new object (Id 0 or none) under a new id, or updates the attributes and child
+        /// elements sent for the object with that id. Answers the id and the code.
+        /// </summary>
+        private string[] UpdateObject(string token, XElement obj)
+        {
+            obj.Attributes().Where(t => t.IsNamespaceDeclaration).Remove();
+            string id = (string)obj.Attribute("Id") ?? "0";
+            if (id == "0")
+            {
+                obj.SetAttributeValue("Id", null);
+                Store(obj);
+                return new[] { (string)obj.Attribute("Id"), "0" };
+            }
+            lock (state)
+            {
+                XElement stored = Find(obj.Name.LocalName, id);
+                string holder;
+                if (stored == null)
+                    return new[] { id, "1" };
+                if (locks.TryGetValue(Key(obj.Name.LocalName, id), out holder) && holder != token)
+                    return new[] { id, "2" };
+                foreach (XAttribute attribute in obj.Attributes())
+                    stored.SetAttributeValue(attribute.Name, attribute.Value);
+                foreach (XElement child in obj.Elements())
+                {
+                    stored.Elements(child.Name).Remove();
+                    stored.Add(child);
+                }
+                return new[] { id, "0" };
+            }
+        }
+
+        private static string Key(string type, string id)
+        {
+            return type.ToUpperInvariant() + ":" + id;
+        }
+
+        /// <summary>
+        /// A lock is held by one token until that token unlocks it.
+        /// </summary>
+        private string[] Lock(string token, string type, string id, bool take)
+        {
+            lock (state)
+            {
+                string holder;
+                if (Find(type, id) == null)
+                    return new[] { "1" };
+                if (locks.TryGetValue(Key(type, id), out holder) && holder != token)
+                    return new[] { "2" };
+                if (take)
+                    locks[Key(type, id)] = token;
+                else
+                    locks.Remove(Key(type, id));
+                return new[] { "0" };
+            }
         }
 
         private static string List(string name, IEnumerable<XElement> items)

@@ -11,7 +11,7 @@ namespace DrabeNo.Interfaces
     /// Each operation takes the raw POST body as a stream and writes its reply as a stream, so the
     /// JSON is parsed by hand rather than bound by WCF.
     /// </summary>
-    [ServiceContract(Namespace = "http://localhost")]
+    [ServiceContract(Namespace = "http://localhost/DrabeNo/")]
     public interface ITalvavanJSONService
     {
         /// <summary>

@@ -12,7 +12,7 @@ namespace DrabeNo.Interfaces
     /// Every Get or Set call returns a status code. Get fills objLst through a ref parameter, and
     /// Set hands back the stored id through objid.
     /// </summary>
-    [ServiceContract(Namespace = "http://localhost")]
+    [ServiceContract(Namespace = "http://localhost/DrabeNo/")]
     public interface ITalvavanObjects
     {        
         /// <summary>
@@ -197,5 +197,12 @@ namespace DrabeNo.Interfaces
         [OperationContract]
         [FaultContract(typeof(Fault))]
         short UnregisterEvent(string token, string notifId);
+
+        /// <summary>
+        /// Creates a survey from the field and value pairs and hands back its id.
+        /// </summary>
+        [OperationContract]
+        [FaultContract(typeof(Fault))]
+        short AddSurvey(string token, List<TalvavanProperty> parameters, ref long surveyid);
     }
 }

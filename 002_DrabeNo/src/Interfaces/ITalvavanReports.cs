@@ -11,7 +11,7 @@ namespace DrabeNo.Interfaces
     /// A report is run in several steps. RunReport returns a queue id in qid, StopReport takes that
     /// id, and DownloadReport then fetches the result file by its path.
     /// </summary>
-    [ServiceContract(Namespace = "http://localhost")]
+    [ServiceContract(Namespace = "http://localhost/DrabeNo/")]
     public interface ITalvavanReports
     {
         [OperationContract]

@@ -6,7 +6,7 @@ using DrabeNo.Models;
 
 namespace DrabeNo.Interfaces
 {
-    [ServiceContract(Namespace = "http://localhost")]
+    [ServiceContract(Namespace = "http://localhost/DrabeNo/")]
     public interface ITalvavanService
     {
 
