@@ -237,6 +237,7 @@ namespace DrabeNo
             {
                 if (fl.Id == rqstid)
                 {
+                    fl.ReturnCode = ret;
                     fl.Answered = true;
                 }
             }

@@ -287,6 +287,13 @@ namespace TalvavanServer
                             return new[] { "-1" };
                         return new[] { "0", ((long)(tokens[token].Value - DateTime.Now).TotalSeconds).ToString() };
                     }
+                case "FILVER":
+                    {
+                        string file = Installer(a[0], a[1]);
+                        return new[] { file == null ? "-19" : FileVersionInfo.GetVersionInfo(file).FileVersion };
+                    }
+                case "GETAPP":
+                    return Part(Installer(a[0], a[1]), a[3], a[4], ref bytes);
                 case "LSTOAG":
                     return new[] { "0", List("Agents", Objects("Agent").Select(o => new XElement(o.Name, o.Attributes().Where(t => t.Name != "EncrPwd")))) };
             }
@@ -413,6 +420,34 @@ namespace TalvavanServer
                 else
                     locks.Remove(Key(type, id));
                 return new[] { "0" };
+            }
+        }
+
+        /// <summary>
+        /// The installer of an application: &lt;name&gt;.exe, or &lt;name&gt;-ClickAndGo.exe.
+        /// </summary>
+        private string Installer(string name, string clickAndGo)
+        {
+            string file = Path.Combine(InstallerFolder, Path.GetFileName(name) + (clickAndGo == "1" ? "-ClickAndGo" : "") + ".exe");
+            return File.Exists(file) ? file : null;
+        }
+
+        /// <summary>
+        /// Answers code, total length, part length and the CRC-32 of the part, which follows as
+        /// bytes; -19 for a file it does not have.
+        /// </summary>
+        private static string[] Part(string file, string offset, string size, ref byte[] bytes)
+        {
+            if (file == null)
+                return new[] { "-19" };
+            using (FileStream stream = File.OpenRead(file))
+            {
+                long start = Math.Min(Convert.ToInt64(offset), stream.Length);
+                bytes = new byte[Math.Min(Convert.ToInt64(size), stream.Length - start)];
+                stream.Seek(start, SeekOrigin.Begin);
+                for (int read = 0; read < bytes.Length;)
+                    read += stream.Read(bytes, read, bytes.Length - read);
+                return new[] { "0", stream.Length.ToString(), bytes.Length.ToString(), Crc32Algorithm.Compute(bytes).ToString() };
             }
         }
 
