@@ -333,6 +333,35 @@ namespace TalvavanServer
                 case "RQLOCK":
                 case "UNLOCK":
                     return Lock(token, a[1], a[2], command == "RQLOCK");
+                case "REPOBJ":
+                    return new[] { "0", List("BaseObjects", Objects(a[1]).Select(o => new XElement("BaseObject", o.Attribute("Id"), o.Attribute("Name")))) };
+                case "REPPAR":
+                    {
+                        XElement report = Find("Report", a[2]);
+                        return report == null ? new[] { "21" } : new[] { "0", List("Parameters", report.Elements("ReportParam")) };
+                    }
+                case "REPRUN":
+                    {
+                        XElement report = Find("Report", a[2]);
+                        if (report == null)
+                            return new[] { "21", "" };
+                        Run run = new Run() { Conn = conn, Id = id };
+                        lock (state)
+                            runs[id] = run;
+                        new Thread(() => Execute(run, report, a[4])) { IsBackground = true }.Start();
+                        return null;
+                    }
+                case "REPSTP":
+                    lock (state)
+                    {
+                        Run run;
+                        if (!runs.TryGetValue(a[3], out run))
+                            return new[] { "-2" };
+                        run.Stopped = true;
+                        return new[] { "0" };
+                    }
+                case "DWNFLE":
+                    return Part(Path.GetDirectoryName(Path.GetFullPath(a[1])) == ResultFolder && File.Exists(a[1]) ? a[1] : null, a[2], a[3], ref bytes);
                 case "CRESUR":
                     {
                         XElement survey = new XElement("Survey");
@@ -396,6 +425,100 @@ namespace TalvavanServer
                 }
                 return new[] { id, "0" };
             }
+        }
+
+        /// <summary>
+        /// Runs a report for its Seconds, then answers the run's request with the path of the
+        /// result: the Source objects, filtered by the object parameters given and, with a date
+        /// range, one row per day and object. Output 1, 2, 3: pdf, xls (tab-separated), doc (rtf);
+        /// otherwise a DataTable written by BinaryFormatter. A stopped run answers 1 (aborted).
+        /// </summary>
+        private void Execute(Run run, XElement report, string pl)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (string pair in pl.Split(new[] { '\f' }, StringSplitOptions.RemoveEmptyEntries))
+                values[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1).Trim('"');
+            for (int waited = 0; waited < (int)report.Attribute("Seconds") * 1000 && !run.Stopped; waited += 100)
+                Thread.Sleep(100);
+            string[] answer = new[] { "1", "" };
+            if (!run.Stopped)
+            {
+                DataTable table = new DataTable((string)report.Attribute("Name"));
+                List<DateTime> days = new List<DateTime>();
+                IEnumerable<XElement> rows = Objects((string)report.Attribute("Source"));
+                foreach (XElement prm in report.Elements("ReportParam"))
+                {
+                    string value;
+                    if (!values.TryGetValue((string)prm.Attribute("Name"), out value) || value == "")
+                        continue;
+                    if ((string)prm.Attribute("DataType") == "DateRange")
+                        for (DateTime day = DateTime.Parse(value.Split(';')[0]); day <= DateTime.Parse(value.Split(';')[1]); day = day.AddDays(1))
+                            days.Add(day);
+                    else if ((string)prm.Attribute("DataType") != "String")
+                        rows = rows.Where(o => value.Split(',', ';').Contains((string)o.Attribute("Id")));
+                }
+                if (days.Count > 0)
+                    table.Columns.Add("Day");
+                table.Columns.Add("Id");
+                table.Columns.Add("Name");
+                foreach (XElement row in rows)
+                    foreach (DateTime? day in days.Count > 0 ? days.Select(d => (DateTime?)d) : new DateTime?[] { null })
+                        table.Rows.Add(new object[] { day?.ToString("yyyy-MM-dd"), (string)row.Attribute("Id"), (string)row.Attribute("Name") }.Skip(day == null ? 1 : 0).ToArray());
+
+                string output;
+                values.TryGetValue("Output", out output);
+                string path = Path.Combine(ResultFolder, run.Id + "." + (output == "1" ? "pdf" : output == "2" ? "xls" : output == "3" ? "doc" : "bin"));
+                string[] lines = table.Rows.Cast<DataRow>().Select(r => string.Join("\t", r.ItemArray)).ToArray();
+                if (output == "1")
+                    File.WriteAllBytes(path, Pdf(table.TableName, lines));
+                else if (output == "2")
+                    File.WriteAllLines(path, new[] { string.Join("\t", table.Columns.Cast<DataColumn>().Select(c => c.ColumnName)) }.Concat(lines));
+                else if (output == "3")
+                    File.WriteAllText(path, "{\\rtf1\\ansi " + table.TableName + "\\par " + string.Join("\\par ", lines.Select(l => l.Replace("\t", " "))) + "}");
+                else
+                    using (FileStream stream = File.Create(path))
+                    {
+                        table.RemotingFormat = SerializationFormat.Binary;
+                        new BinaryFormatter().Serialize(stream, table);
+                    }
+                answer = new[] { "0", path };
+            }
+            lock (state)
+                runs.Remove(run.Id);
+            try
+            {
+                Send(run.Conn, "REPRUN", new[] { run.Id }.Concat(answer).ToArray());
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// A one-page PDF with a title and a line of text for each row.
+        /// </summary>
+        private static byte[] Pdf(string title, string[] lines)
+        {
+            string text = "BT /F1 12 Tf 50 800 Td 14 TL (" + title + ") Tj" + string.Concat(lines.Select(l => " T* (" + l.Replace("\t", "  ").Replace("(", "\\(").Replace(")", "\\)") + ") Tj")) + " ET";
+            string[] objs = {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
+                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+                "<< /Length " + text.Length + " >>\nstream\n" + text + "\nendstream" };
+            StringBuilder pdf = new StringBuilder("%PDF-1.4\n");
+            List<int> offsets = new List<int>();
+            for (int i = 0; i < objs.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objs[i]).Append("\nendobj\n");
+            }
+            int xref = pdf.Length;
+            pdf.Append("xref\n0 ").Append(objs.Length + 1).Append("\n0000000000 65535 f \n");
+            foreach (int offset in offsets)
+                pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
+            pdf.Append("trailer\n<< /Size ").Append(objs.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            return Encoding.ASCII.GetBytes(pdf.ToString());
         }
 
         private static string Key(string type, string id)
