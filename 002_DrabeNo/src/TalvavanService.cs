@@ -85,6 +85,11 @@ namespace DrabeNo
 
         #region misc methods
 
+        public short LstReports(string token, ref List<Report> rptLst)
+        {
+            return GetReports(token, null, null, null, ref rptLst);
+        }
+
         public short GetReports(string token, int[] ids, string[] properties, ReportSettings settings, ref List<Report> objLst)
         {
             return GetTypedObjects<Report>(token, ids, properties, settings, ref objLst);
@@ -1365,6 +1370,49 @@ namespace DrabeNo
             }
         }
         #endregion
+
+        public short LstAgents(ref List<Agent> agtLst)
+        {
+            List<object> objs = new List<object>();
+            short ret = ListObjects("LSTOAG", new string[0], "Agent", "Agents", ref objs);
+            agtLst = objs.Cast<Agent>().ToList();
+            return ret;
+        }
+
+        public short LstBaseObjects(string token, ObjectType objtype, ref List<BaseObject> objLst)
+        {
+            List<object> objs = new List<object>();
+            short ret = ListObjects("REPOBJ", new[] { token, objtype.ToString() }, "BaseObject", "BaseObjects", ref objs);
+            objLst = objs.Cast<BaseObject>().ToList();
+            return ret;
+        }
+
+        /// <summary>
+        /// Sends a command answered by a code and a list of objects of one type.
+        /// </summary>
+        private short ListObjects(string command, string[] args, string otype, string parentnode, ref List<object> objLst)
+        {
+            checkThread();
+            try
+            {
+                short ret = -1;
+                TalvavanRequest answer = sckHndl.sendQuery(command, args, CommandArgs[command], 0, true, sckHndl.socket.Configuration.Timeout, otype);
+                if (answer != null)
+                {
+                    ret = Convert.ToInt16(answer.Answer[1]);
+                    if (ret == 0)
+                    {
+                        objLst = DeserializeObjects(answer.Answer[2], otype, parentnode);
+                    }
+                    sckHndl.socket.removeRequest(answer);
+                }
+                return ret;
+            }
+            catch (Exception e)
+            {
+                throw new FaultException<Fault>(new Fault("", e.ToString()), e.ToString());
+            }
+        }
 
         #region deserialization
         public List<object> DeserializeObjects(string xmlobj, string otype, string parentnode = "")

@@ -77,7 +77,7 @@ namespace TalvavanPortal.Controllers
         public JsonResult Progress(int id)
         {
             var request = new TalvavanRequest();
-            ccaservice.GetTalvavanRequest(id, false, out request);
+            ccaservice.GetTalvavanRequest(id, false, ref request);
             request.returnmessage = ErrorMessage.GetDetail((short)request.returncode);
             return Json(request, JsonRequestBehavior.AllowGet);
         }
@@ -101,7 +101,7 @@ namespace TalvavanPortal.Controllers
             newpara.Add(output);
 
             long requestid = -1;
-            var result = ccareports.RunReport(this.HttpContext.Session["Token"] as string, id, newpara.ToArray(), out requestid);
+            var result = ccareports.RunReport(this.HttpContext.Session["Token"] as string, id, newpara.ToArray(), ref requestid);
 
             return Json(new { requestid, result });
         }
@@ -110,13 +110,13 @@ namespace TalvavanPortal.Controllers
         {
             var request = new TalvavanRequest();
             int ReqId = Convert.ToInt32(id.Split('.')[0]);
-            ccaservice.GetTalvavanRequest(ReqId, false, out request);
+            ccaservice.GetTalvavanRequest(ReqId, false, ref request);
 
             var fileContent = new byte[0];
             if (request.answer[2] != "")
             {
                 var Token = this.HttpContext.Session["Token"] as string;
-                ccareports.DownloadReport(Token, request.answer[2], out fileContent);
+                ccareports.DownloadReport(Token, request.answer[2], ref fileContent);
             }
 
             var filename = "Report_" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + id;
@@ -126,12 +126,12 @@ namespace TalvavanPortal.Controllers
         public FileResult Download(int id)
         {
             var request = new TalvavanRequest();
-            ccaservice.GetTalvavanRequest(id, false, out request);
+            ccaservice.GetTalvavanRequest(id, false, ref request);
             var fileContent = new byte[0];
             if (request.answer[2] != "")
             {
                 var Token = this.HttpContext.Session["Token"] as string;
-                ccareports.DownloadReport(Token, request.answer[2], out fileContent);
+                ccareports.DownloadReport(Token, request.answer[2], ref fileContent);
             }
             var format = request.args[0];
             var formatnumber = format.Split('=').Last().Replace("\f", "").Replace("\"", "");

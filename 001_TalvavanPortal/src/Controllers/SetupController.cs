@@ -116,7 +116,7 @@ namespace TalvavanPortal.Controllers
             var objId = -1L;
             long.TryParse(id, out objId);
 
-            ccaservice.GetFileProgress(objId, out total, out current, out seconds, out result);
+            ccaservice.GetFileProgress(objId, ref total, ref current, ref seconds, ref result);
             return Json(new { current, seconds, result, total });
         }
 

@@ -4,6 +4,7 @@ using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
 using DrabeNo.Helpers;
 using DrabeNo.Models;
+using DrabeNo.Enums;
 
 
 namespace DrabeNo.Interfaces
@@ -15,6 +16,20 @@ namespace DrabeNo.Interfaces
     [ServiceContract(Namespace = "http://localhost/DrabeNo/")]
     public interface ITalvavanObjects
     {        
+        /// <summary>
+        /// Needs no token: the portal lists the supervisors before anyone has logged on.
+        /// </summary>
+        [OperationContract]
+        [FaultContract(typeof(Fault))]
+        short LstAgents(ref List<Agent> agtLst);
+
+        /// <summary>
+        /// The id and name of every object of a type.
+        /// </summary>
+        [OperationContract]
+        [FaultContract(typeof(Fault))]
+        short LstBaseObjects(string token, ObjectType objtype, ref List<BaseObject> objLst);
+
         /// <summary>
         /// ids picks which objects to read and properties picks which fields to fill. The settings
         /// flags choose the related lists to load.

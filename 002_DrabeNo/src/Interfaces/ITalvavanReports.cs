@@ -16,6 +16,10 @@ namespace DrabeNo.Interfaces
     {
         [OperationContract]
         [FaultContract(typeof(Fault))]
+        short LstReports(string token, ref List<Report> rptLst);
+
+        [OperationContract]
+        [FaultContract(typeof(Fault))]
         short GetReports(string token, int[] ids, string[] properties, ReportSettings settings, ref List<Report> objLst);
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace DrabeNo.Interfaces
         long GetApplicationFile(string file, string destination, string agent, string pass);
         
         [OperationContract]
-        short GetFileProgress(long rqst, ref int returncode, ref int progress, ref int received, ref int total);
+        short GetFileProgress(long rqst, ref int returncode, ref int progress, [MessageParameter(Name = "recieved")] ref int received, ref int total);
 
         [OperationContract]
         short CheckToken(string token);

@@ -1,0 +1,1 @@
+<%@ Application Inherits="TalvavanPortal.MvcApplication" Language="C#" %>
