@@ -46,6 +46,11 @@ namespace Tests
             public override int StatusCode { get; set; }
             public override string StatusDescription { get; set; }
             public override HttpCachePolicyBase Cache { get { return new FakeCache(); } }
+            public override string ContentType { get; set; }
+            public readonly NameValueCollection headers = new NameValueCollection();
+            public override void AddHeader(string name, string value) { headers[name] = value; }
+            public readonly MemoryStream Body = new MemoryStream();
+            public override void BinaryWrite(byte[] buffer) { Body.Write(buffer, 0, buffer.Length); }
         }
 
         private readonly FakeSession session = new FakeSession();

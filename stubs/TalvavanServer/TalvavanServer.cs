@@ -431,7 +431,8 @@ namespace TalvavanServer
         /// Runs a report for its Seconds, then answers the run's request with the path of the
         /// result: the Source objects, filtered by the object parameters given and, with a date
         /// range, one row per day and object. Output 1, 2, 3: pdf, xls (tab-separated), doc (rtf);
-        /// otherwise a DataTable written by BinaryFormatter. A stopped run answers 1 (aborted).
+        /// otherwise a DataTable written by BinaryFormatter. A stopped run answers 1 (aborted), a date
+        /// it cannot read 23 (invalid filter).
         /// </summary>
         private void Execute(Run run, XElement report, string pl)
         {
@@ -442,6 +443,7 @@ namespace TalvavanServer
                 Thread.Sleep(100);
             string[] answer = new[] { "1", "" };
             if (!run.Stopped)
+            try
             {
                 DataTable table = new DataTable((string)report.Attribute("Name"));
                 List<DateTime> days = new List<DateTime>();
@@ -482,6 +484,10 @@ namespace TalvavanServer
                         new BinaryFormatter().Serialize(stream, table);
                     }
                 answer = new[] { "0", path };
+            }
+            catch (FormatException)
+            {
+                answer = new[] { "23", "" };
             }
             lock (state)
                 runs.Remove(run.Id);

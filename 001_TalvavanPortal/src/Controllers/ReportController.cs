@@ -133,7 +133,7 @@ namespace TalvavanPortal.Controllers
                 var Token = this.HttpContext.Session["Token"] as string;
                 ccareports.DownloadReport(Token, request.answer[2], ref fileContent);
             }
-            var format = request.args[0];
+            var format = request.args[4];
             var formatnumber = format.Split('=').Last().Replace("\f", "").Replace("\"", "");
 
             var filename = "";

@@ -23,7 +23,11 @@ namespace DrabeNo.Models
         [XmlAttribute("DataType")]
         public ReportDataType DataType { get; set; }
 
+        /// <summary>
+        /// Not in TALVAVAN's list: left null, the portal fills it with the objects of the type.
+        /// </summary>
         [DataMember]
+        [XmlIgnore]
         public List<BaseObject> DefaultValues { get; set; }
 
         /// <summary>
