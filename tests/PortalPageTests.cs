@@ -106,9 +106,14 @@ namespace Tests
                     Thread.Sleep(100);
                     progress = PortalContext.Json(Setup().CheckProgress(json.Split(':', '}')[1]));
                 }
-                Thread.Sleep(300);
                 Assert.EndsWith("\"total\":0}", progress);
-                Assert.Contains("Resources", PortalContext.Json(Setup().GetFile(app)));
+                string path = "";
+                for (int i = 0; i < 50 && !path.Contains("Resources"); i++)
+                {
+                    Thread.Sleep(100);
+                    path = PortalContext.Json(Setup().GetFile(app));
+                }
+                Assert.Contains("Resources", path);
             }
             FileContentResult file = (FileContentResult)Setup().Download("SupervisorClickAndGo");
             string tail = Encoding.Unicode.GetString(file.FileContents, file.FileContents.Length - 1036, 1024);

@@ -103,11 +103,6 @@ namespace TalvavanServer
             return server;
         }
 
-        public void Stop()
-        {
-            listener.Stop();
-        }
-
         public static void Main(string[] args)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -226,12 +221,12 @@ namespace TalvavanServer
             }
         }
 
-        public static string Safe(string text)
+        private static string Safe(string text)
         {
             return new string((text ?? "").Select(c => c < 0x20 ? (char)(0x80 + c) : c).ToArray());
         }
 
-        public static string Unsafe(string text)
+        private static string Unsafe(string text)
         {
             return new string(text.Select(c => c >= 0x80 && c < 0xA0 ? (char)(c - 0x80) : c).ToArray());
         }
