@@ -284,8 +284,9 @@ static int dispatch_frame(sock *s)
         handler *h = s->handlers;
         while (h && strcmp(h->command, cmd) != 0) h = h->next;
         handler copy = h ? *h : (handler){ 0 };
+        int ok = h && verified(h, nf - 2);
         pthread_mutex_unlock(&s->lock);
-        if (h && verified(&copy, nf - 2)) {
+        if (ok) {
             if (copy.is_data) {
                 int32_t follows = 0;
                 ((data_wrapper)copy.wrapper)(copy.actual, f + 2, nf - 2, (int32_t)overhead, (int32_t)payload, &follows);
