@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
 using DrabeNo.Interfaces;
@@ -23,9 +24,24 @@ namespace Tests
             Host = DrabeNo.Program.Start();
         }
 
-        public static T Client<T>()
+        public static T Client<T>(string address = null)
         {
-            return new ChannelFactory<T>(DrabeNo.Program.Binding(), new EndpointAddress(Host.BaseAddresses[0])).CreateChannel();
+            return new ChannelFactory<T>(DrabeNo.Program.Binding(), new EndpointAddress(address ?? Host.BaseAddresses[0].ToString())).CreateChannel();
+        }
+
+        /// <summary>
+        /// A second back end started as its own process, as the README starts it, at address.
+        /// </summary>
+        public static Process StartProcess(string address)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory, dir = Path.Combine(Path.GetTempPath(), "drabeno-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            foreach (string file in new[] { "DrabeNo.exe", "Newtonsoft.Json.dll", "Crc32.NET.dll", "libAsyncSocketEx.so" })
+                File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
+            File.WriteAllText(Path.Combine(dir, "DrabeNo.exe.config"), File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace(Address, address));
+            Process process = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "DrabeNo.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
+            process.StandardOutput.ReadLine();
+            return process;
         }
 
         public static string Login(string user = "supervisor", string password = "secret")

@@ -4,6 +4,7 @@ using System.Linq;
 using DrabeNo.Helpers;
 using DrabeNo.Interfaces;
 using DrabeNo.Models;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -19,29 +20,39 @@ namespace Tests
         private delegate short Getter<T>(string token, int[] ids, string[] properties, BaseSettings settings, ref List<T> objLst);
 
         /// <summary>
-        /// Sets two new objects, gets the second by its id and both by all ids.
+        /// Sets two new objects, gets the second by its id and both by all ids: their ids and names,
+        /// or, for objects filled in by fill, every field that was set.
         /// </summary>
-        private void SetTwoThenGet<T>(Setter<T> set, Getter<T> get) where T : BaseObject
+        private void SetTwoThenGet<T>(Setter<T> set, Getter<T> get, Action<T, string> fill = null) where T : BaseObject
         {
             long first = 0, second = 0;
             T one = (T)Activator.CreateInstance(typeof(T), true), two = (T)Activator.CreateInstance(typeof(T), true);
             one.Name = typeof(T).Name + " one";
             two.Name = typeof(T).Name + " two";
+            fill?.Invoke(one, "one");
+            fill?.Invoke(two, "two");
             Assert.Equal(0, set(token, one, null, ref first));
             Assert.Equal(0, set(token, two, null, ref second));
             Assert.NotEqual(first, second);
+            one.Id = first;
+            two.Id = second;
 
+            Func<T, string> fields = o => fill == null ? o.Id + " " + o.Name : JsonConvert.SerializeObject(o);
             List<T> got = null;
             Assert.Equal(0, get(token, new[] { (int)second }, null, null, ref got));
-            Assert.Equal(new[] { typeof(T).Name + " two" }, got.Select(o => o.Name));
+            Assert.Equal(new[] { fields(two) }, got.Select(fields));
             Assert.Equal(0, get(token, null, null, null, ref got));
-            Assert.Contains(got, o => o.Id == first && o.Name == typeof(T).Name + " one");
+            Assert.Contains(fields(one), got.Select(fields));
         }
 
         [Fact]
         public void GroupsScriptsEmailBoxesAndSlasAreSetAndGot()
         {
             SetTwoThenGet<InboundGroup>(objects.SetInboundGroup, (string t, int[] i, string[] p, BaseSettings s, ref List<InboundGroup> l) => objects.GetInboundGroups(t, i, p, null, ref l));
+            SetTwoThenGet<OutboundGroup>(objects.SetOutboundGroup, (string t, int[] i, string[] p, BaseSettings s, ref List<OutboundGroup> l) => objects.GetOutboundGroups(t, i, p, null, ref l),
+                (g, n) => { g.Task = "dial " + n; g.Cli = "0123 " + n; g.KeyInGroup = n == "two"; });
+            SetTwoThenGet<VBScript>(objects.SetVBScript, (string t, int[] i, string[] p, BaseSettings s, ref List<VBScript> l) => objects.GetVBScripts(t, i, p, null, ref l),
+                (v, n) => { v.Description = "script " + n; v.Path = "/scripts/" + n + ".vbs"; v.WorkingDir = "/scripts/" + n; });
             SetTwoThenGet<CTScript>(objects.SetCTScript, (string t, int[] i, string[] p, BaseSettings s, ref List<CTScript> l) => objects.GetCTScripts(t, i, p, null, ref l));
             SetTwoThenGet<EmailBox>(objects.SetEmailBox, (string t, int[] i, string[] p, BaseSettings s, ref List<EmailBox> l) => objects.GetEmailBoxes(t, i, p, null, ref l));
             SetTwoThenGet<Sla>(objects.SetSla, (string t, int[] i, string[] p, BaseSettings s, ref List<Sla> l) => objects.GetSlas(t, i, p, null, ref l));
@@ -65,10 +76,12 @@ namespace Tests
         }
 
         [Fact]
-        public void AGetWithAnUnknownTokenAnswersMinusOne()
+        public void AGetOrSetWithAnUnknownTokenAnswersMinusOne()
         {
             List<Location> got = null;
             Assert.Equal(-1, objects.GetLocations("unknown", null, null, null, ref got));
+            long id = 0;
+            Assert.Equal(-1, objects.SetEmailBox("unknown", new EmailBox() { Name = "box" }, null, ref id));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -19,13 +20,13 @@ namespace Tests
         private readonly ITalvavanService service = BackEnd.Client<ITalvavanService>();
         private readonly string token = BackEnd.Login();
 
-        private TalvavanRequest Finished(long qid)
+        private TalvavanRequest Finished(long qid, ITalvavanService on = null)
         {
             TalvavanRequest request = null;
             for (int i = 0; i < 100 && (request == null || !request.Answered); i++)
             {
                 Thread.Sleep(100);
-                Assert.Equal(0, service.GetTalvavanRequest(qid, false, ref request));
+                Assert.Equal(0, (on ?? service).GetTalvavanRequest(qid, false, ref request));
             }
             return request;
         }
@@ -70,6 +71,30 @@ namespace Tests
             request = Finished(xls);
             Assert.EndsWith(".xls", request.Answer[2]);
             Assert.Equal(-19, reports.DownloadReport(token, "/etc/passwd", ref bytes));
+        }
+
+        [Fact]
+        public void ANewBackEndFollowsARunAcrossContractsOnOneConnection()
+        {
+            string address = "http://127.0.0.1:18732/DrabeNo/";
+            int connections = BackEnd.Talvavan.Connections;
+            Process process = BackEnd.StartProcess(address);
+            try
+            {
+                long qid = 0;
+                Assert.Equal(0, BackEnd.Client<ITalvavanReports>(address).RunReport(token, 102, new List<ReportParam>(), ref qid));
+                List<Location> locations = null;
+                Assert.Equal(0, BackEnd.Client<ITalvavanObjects>(address).GetLocations(token, null, null, null, ref locations));
+                Assert.Equal(0, Finished(qid, BackEnd.Client<ITalvavanService>(address)).ReturnCode);
+                List<ReportParam> prms = null;
+                for (int i = 0; i < 25; i++)
+                    Assert.Equal(21, BackEnd.Client<ITalvavanReports>(address).LstReportParameters(token, 999, ref prms));
+                Assert.Equal(connections + 1, BackEnd.Talvavan.Connections);
+            }
+            finally
+            {
+                process.Kill();
+            }
         }
 
         [Fact]

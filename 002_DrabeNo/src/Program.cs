@@ -31,7 +31,8 @@ namespace DrabeNo
         public static ServiceHost Start()
         {
             Uri baseAddress = new Uri(ConfigurationManager.AppSettings["BaseAddress"]);
-            ServiceHost host = new ServiceHost(typeof(TalvavanService), baseAddress);
+            // The one instance of the InstanceContextMode.Single service serves every contract.
+            ServiceHost host = new ServiceHost(Activator.CreateInstance(typeof(TalvavanService), true), baseAddress);
             CustomBinding binding = Binding();
 
             // Added first: on Mono, the endpoint opened first takes the requests that match it.

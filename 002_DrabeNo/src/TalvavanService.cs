@@ -776,7 +776,7 @@ namespace DrabeNo
                 TalvavanRequest answer = sckHndl.sendQuery("REPPAR", new[] { token, "-1", id.ToString(), "-1" }, CommandArgs["REPPAR"], 0, true, sckHndl.socket.Configuration.Timeout, "ReportParam");
                 if (answer != null)
                 {
-                    answer.Answer = answer.Answer.Where(w => w != answer.Answer[0]).ToArray();
+                    answer.Answer = answer.Answer.Skip(1).ToArray();
                     if (Convert.ToInt16(answer.Answer[0]) == 0 && !String.IsNullOrEmpty(answer.Answer[1]))
                     {
                         List<object> Params = new List<object>();
@@ -832,7 +832,7 @@ namespace DrabeNo
                     qid = answer.Id;
                     if (answer.Answer != null)
                     {
-                        answer.Answer = answer.Answer.Where(w => w != answer.Answer[0]).ToArray();
+                        answer.Answer = answer.Answer.Skip(1).ToArray();
                         if (Convert.ToInt16(answer.Answer[0]) == 0)
                         {
                             ret = 0;

@@ -74,6 +74,7 @@ namespace TalvavanServer
         public string InstallerFolder;
         public string ResultFolder;
         public readonly List<string> Messages = new List<string>();
+        public int Connections;
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
         /// <summary>
@@ -163,6 +164,7 @@ namespace TalvavanServer
         {
             TcpClient client = (TcpClient)o;
             client.NoDelay = true;
+            Interlocked.Increment(ref Connections);
             Connection conn = new Connection() { Stream = client.GetStream(), Host = ((IPEndPoint)client.Client.LocalEndPoint).Address.ToString() };
             try
             {
@@ -291,6 +293,8 @@ namespace TalvavanServer
                     return Part(Installer(a[0], a[1]), a[3], a[4], ref bytes);
                 case "LSTOAG":
                     return new[] { "0", List("Agents", Objects("Agent").Select(o => new XElement(o.Name, o.Attributes().Where(t => t.Name != "EncrPwd")))) };
+                case "UPDOBJ":
+                    return UpdateObject(token, XDocument.Parse(a[1]).Root);
             }
 
             string agentId = Agent(token);
@@ -323,8 +327,6 @@ namespace TalvavanServer
                         return new[] { observers.ContainsKey(token) && observers[token].Remove(a[1]) ? "0" : "-2" };
                 case "LSTOBJ":
                     return ListObjects(XElement.Parse(a[1]));
-                case "UPDOBJ":
-                    return UpdateObject(token, XDocument.Parse(a[1]).Root);
                 case "RQLOCK":
                 case "UNLOCK":
                     return Lock(token, a[1], a[2], command == "RQLOCK");
@@ -372,8 +374,8 @@ namespace TalvavanServer
 
         /// <summary>
         /// Reads a request such as &lt;Agents ids="1,2"&gt;&lt;Agent Name=""&gt;&lt;Skills /&gt;&lt;/Agent&gt;&lt;/Agents&gt;:
-        /// ids "*" is all, no ids none; named properties keep only those attributes besides Id, and
-        /// child elements come only where a setting names them.
+        /// ids "*" is all, no ids none; named properties keep only those attributes and plain fields
+        /// (elements without elements) besides Id, and lists come only where a setting names them.
         /// </summary>
         private string[] ListObjects(XElement request)
         {
@@ -382,21 +384,24 @@ namespace TalvavanServer
             string ids = (string)request.Attribute("ids");
             XElement asked = request.Elements().FirstOrDefault();
             List<string> wanted = ids == "*" ? null : (ids ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            Func<XName, bool> named = n => asked == null || !asked.Attributes().Any() || n == "Id" || asked.Attribute(n) != null;
             IEnumerable<XElement> found = Objects(type).Where(o => wanted == null || wanted.Contains((string)o.Attribute("Id")))
-                .Select(o => new XElement(o.Name,
-                    o.Attributes().Where(t => asked == null || !asked.Attributes().Any() || t.Name == "Id" || asked.Attribute(t.Name) != null),
-                    o.Elements().Where(e => asked != null && asked.Element(e.Name) != null)));
+                .Select(o => new XElement(o.Name, o.Attributes().Where(t => named(t.Name)),
+                    o.Elements().Where(e => e.HasElements ? asked != null && asked.Element(e.Name) != null : named(e.Name))));
             return new[] { "0", List(list, found) };
         }
 
         /// <summary>
         /// Stores a new object (Id 0 or none) under a new id, or updates the attributes and child
-        /// elements sent for the object with that id. Answers the id and the code.
+        /// elements sent for the object with that id. Answers the id and the code, -1 for an
+        /// unknown token.
         /// </summary>
         private string[] UpdateObject(string token, XElement obj)
         {
             obj.Attributes().Where(t => t.IsNamespaceDeclaration).Remove();
             string id = (string)obj.Attribute("Id") ?? "0";
+            if (Agent(token) == null)
+                return new[] { id, "-1" };
             if (id == "0")
             {
                 obj.SetAttributeValue("Id", null);
