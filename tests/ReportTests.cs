@@ -81,14 +81,15 @@ namespace Tests
             Process process = BackEnd.StartProcess(address);
             try
             {
+                ITalvavanReports fresh = BackEnd.Client<ITalvavanReports>(address);
                 long qid = 0;
-                Assert.Equal(0, BackEnd.Client<ITalvavanReports>(address).RunReport(token, 102, new List<ReportParam>(), ref qid));
+                Assert.Equal(0, fresh.RunReport(token, 102, new List<ReportParam>(), ref qid));
                 List<Location> locations = null;
                 Assert.Equal(0, BackEnd.Client<ITalvavanObjects>(address).GetLocations(token, null, null, null, ref locations));
                 Assert.Equal(0, Finished(qid, BackEnd.Client<ITalvavanService>(address)).ReturnCode);
                 List<ReportParam> prms = null;
                 for (int i = 0; i < 25; i++)
-                    Assert.Equal(21, BackEnd.Client<ITalvavanReports>(address).LstReportParameters(token, 999, ref prms));
+                    Assert.Equal(21, fresh.LstReportParameters(token, 999, ref prms));
                 Assert.Equal(connections + 1, BackEnd.Talvavan.Connections);
             }
             finally
