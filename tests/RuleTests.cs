@@ -1,4 +1,5 @@
 using System.Threading;
+using ContactCenter;
 using DrabeNo.Helpers;
 using DrabeNo.Models;
 using Xunit;
@@ -41,6 +42,14 @@ namespace Tests
 
                 Assert.Null(socket.SendQuery("NOSUCH", new[] { token }, new[] { -1 }, 0, true, 300));
                 Assert.DoesNotContain(socket.Requests, r => r.Command == "NOSUCH");
+
+                // A data handler that asks for more than the part holds gets the part alone.
+                byte[] part = null;
+                socket.AddDataCommandHandler("GETAPP", AsyncSocketEx.VerifyParametersType.none, new[] { -1 }, (string[] p, int n, ref bool follows) => part = socket.GetCurrentData(4096));
+                socket.SendText("{0}", "0\tGETAPP\t0\tSupervisor\t0\t\b\t0\t100\n");
+                for (int i = 0; i < 100 && part == null; i++)
+                    Thread.Sleep(10);
+                Assert.Equal(100, part.Length);
             }
             finally
             {

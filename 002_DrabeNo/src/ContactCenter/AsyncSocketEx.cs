@@ -575,16 +575,16 @@ namespace ContactCenter
 
         /// <summary>
         /// Returns null when called outside a data handler, or when the overhead or the received
-        /// count is not positive. With nMaxBytes at 0 the whole payload is copied. For example,
-        /// with an overhead of 12 and 100 bytes received, it copies 100 bytes read from offset 12
-        /// of the native buffer.
+        /// count is not positive. With nMaxBytes at 0, or above the received count, the whole
+        /// payload is copied. For example, with an overhead of 12 and 100 bytes received, it copies
+        /// 100 bytes read from offset 12 of the native buffer.
         /// </summary>
         public byte[] GetCurrentData(int nMaxBytes = 0)
         {
             if ((m_CurrentDataOverhead <= 0) || (m_CurrentDataReceived <= 0))
                 return null;
 
-            if (nMaxBytes == 0)
+            if (nMaxBytes == 0 || nMaxBytes > m_CurrentDataReceived)
                 nMaxBytes = m_CurrentDataReceived;
 
             IntPtr pData = _GetData(m_SocketHandle, (UInt32)m_CurrentDataOverhead);
