@@ -68,53 +68,55 @@ namespace DrabeNo.Helpers
         //  Begin Listening Socket
         public void startListening()
         {
-            int contFaults = 0;
-            try
+            while (true)
             {
-                //Wait for new calls
-                while (true)
+                int contFaults = 0;
+                try
                 {
-                    if (!socket.IsConnected())
+                    //Wait for new calls
+                    while (true)
                     {
-                        // The first reconnect attempt runs at once; later ones wait one second
-                        // each.
-                        if (contFaults > 0)
+                        if (!socket.IsConnected())
                         {
-                            Thread.Sleep(1000);
+                            // The first reconnect attempt runs at once; later ones wait one second
+                            // each.
+                            if (contFaults > 0)
+                            {
+                                Thread.Sleep(1000);
+                            }
+                            checkConnection(1);
+                            contFaults++;
+                            // Ticks divided by 10000 gives milliseconds, so Timeout is read as
+                            // milliseconds: with Timeout 5000 the wait below ends about 5 s after this
+                            // point.
+                            long ticksStart = DateTime.Now.Ticks / 10000;
+                            bool failed = false;
+                            // Pumps socket events with no sleep until StartsReceived is set or Timeout
+                            // has passed; in either case the outer loop then checks the connection
+                            // again.
+                            while (!socket.StartsReceived && !failed)
+                            {
+                                socket.DoEvents();
+                                if ((DateTime.Now.Ticks / 10000) > (ticksStart + socket.Configuration.Timeout))
+                                    failed = true;
+                            }
                         }
-                        checkConnection(1);
-                        contFaults++;
-                        // Ticks divided by 10000 gives milliseconds, so Timeout is read as
-                        // milliseconds: with Timeout 5000 the wait below ends about 5 s after this
-                        // point.
-                        long ticksStart = DateTime.Now.Ticks / 10000;
-                        bool failed = false;
-                        // Pumps socket events with no sleep until StartsReceived is set or Timeout
-                        // has passed; in either case the outer loop then checks the connection
-                        // again.
-                        while (!socket.StartsReceived && !failed)
+                        else
                         {
                             socket.DoEvents();
-                            if ((DateTime.Now.Ticks / 10000) > (ticksStart + socket.Configuration.Timeout))
-                                failed = true;
+                            Thread.Sleep(100);
                         }
                     }
-                    else
-                    {
-                        socket.DoEvents();
-                        Thread.Sleep(100);
-                    }
                 }
+                catch (Exception)
+                {
+                }
+                // Any exception in the loop ends here, and the socket is rebuilt and listening
+                // restarts after a one second pause.
+                Thread.Sleep(1000);
+                // Error no connection to TALVAVAN
+                startSocket();
             }
-            catch (Exception)
-            {
-            }
-            // Any exception in the loop ends here, and the socket is rebuilt and listening
-            // restarts after a one second pause.
-            Thread.Sleep(1000);
-            // Error no connection to TALVAVAN
-            startSocket();
-            startListening();
         }
 
         /// <summary>
