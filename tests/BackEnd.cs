@@ -30,15 +30,18 @@ namespace Tests
         }
 
         /// <summary>
-        /// A second back end started as its own process, as the README starts it, at address.
+        /// A second back end started as its own process, as the README starts it, at address, with
+        /// TALVAVAN at talvavanPort.
         /// </summary>
-        public static Process StartProcess(string address)
+        public static Process StartProcess(string address, int talvavanPort = 18700)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory, dir = Path.Combine(Path.GetTempPath(), "drabeno-" + Guid.NewGuid());
             Directory.CreateDirectory(dir);
             foreach (string file in new[] { "DrabeNo.exe", "Newtonsoft.Json.dll", "Crc32.NET.dll", "libAsyncSocketEx.so" })
                 File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
-            File.WriteAllText(Path.Combine(dir, "DrabeNo.exe.config"), File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace(Address, address));
+            string config = File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace(Address, address);
+            config = config.Replace("\"18700\"", "\"" + talvavanPort + "\"").Replace("\"Resources\"", "\"" + Path.Combine(bin, "Resources") + "\"");
+            File.WriteAllText(Path.Combine(dir, "DrabeNo.exe.config"), config);
             Process process = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "DrabeNo.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
             process.StandardOutput.ReadLine();
             return process;

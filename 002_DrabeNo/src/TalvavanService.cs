@@ -17,6 +17,7 @@ using System.Runtime.Serialization.Json;
 using System.Collections;
 using System.IO;
 using DrabeNo.Interfaces;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using DrabeNo.Models;
 using System.Data;
@@ -133,11 +134,15 @@ namespace DrabeNo
                     i++;
                 }
 
-                sckHndl.sendQuery("SNDMSG", new[]{
+                TalvavanRequest answer = sckHndl.sendQuery("SNDMSG", new[]{
                 token,
                  msgpl.GetSafeString(),
                  recpl,
                  "0"}, new int[] { -1 }, 0, true, sckHndl.socket.Configuration.Timeout);
+                if (answer != null)
+                {
+                    sckHndl.socket.removeRequest(answer);
+                }
                 return ret;
 
             }
@@ -211,13 +216,15 @@ namespace DrabeNo
         public long GetApplicationFile(string file, string destination, string agent, string pass)
         {
             FileRequest dwnRequest = new FileRequest();
-            dwnRequest.Id = dwnCnt;
             dwnRequest.File = file;
             dwnRequest.Progress = 0;
 
-            dwnRequests.Add(dwnRequest);
-
-            dwnCnt++;
+            lock (dwnRequests)
+            {
+                dwnRequest.Id = dwnCnt;
+                dwnRequests.Add(dwnRequest);
+                dwnCnt++;
+            }
 
             Thread trd = new Thread(ThreadDownload);
             trd.Start(file + "|" + destination + "|" + dwnRequest.Id + "|" + agent + "|" + pass);
@@ -236,9 +243,20 @@ namespace DrabeNo
             string pass = args.Split('|')[4];
             byte[] content = new byte[0];
 
-            short ret = DownloadSetupFile(download, rqstid, ref content);
+            short ret = (short)ReturnType.ACCESS_DENIED;
+            try
+            {
+                // Only a destination inside the DownloadFolder setting is written.
+                string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["DownloadFolder"])) + Path.DirectorySeparatorChar;
+                if (Path.GetFullPath(destination).StartsWith(folder))
+                    ret = DownloadSetupFile(download, rqstid, ref content);
+            }
+            catch (Exception)
+            {
+                ret = -5;
+            }
 
-            foreach (FileRequest fl in dwnRequests)
+            lock (dwnRequests) foreach (FileRequest fl in dwnRequests)
             {
                 if (fl.Id == rqstid)
                 {
@@ -262,7 +280,7 @@ namespace DrabeNo
             #region function defintion
             short ret = 0;
             bool flag = false;
-            foreach (FileRequest fl in dwnRequests)
+            lock (dwnRequests) foreach (FileRequest fl in dwnRequests)
             {
                 if (fl.Id == rqst)
                 {
@@ -286,7 +304,7 @@ namespace DrabeNo
             FileRequest fRqst = null;
             if (dwnrqst >= 0)
             {
-                foreach (FileRequest dwn in dwnRequests)
+                lock (dwnRequests) foreach (FileRequest dwn in dwnRequests)
                 {
                     if (dwn.Id == dwnrqst)
                     {
@@ -445,9 +463,12 @@ namespace DrabeNo
             if (answer != null)
             {
                 ret  = Convert.ToInt16(answer.Answer[1]);
-                host = answer.Answer[3];
-                port = Convert.ToInt32(answer.Answer[4]);
-                pass = Convert.ToInt64(answer.Answer[5]);
+                if (answer.Answer.Length > 5)
+                {
+                    host = answer.Answer[3];
+                    port = Convert.ToInt32(answer.Answer[4]);
+                    pass = Convert.ToInt64(answer.Answer[5]);
+                }
                 sckHndl.socket.removeRequest(answer);
             }
             else
@@ -466,7 +487,11 @@ namespace DrabeNo
             }
             AppFileParameters filePars = AppParameters[AppFileNames[file]];
             TalvavanRequest answer = sckHndl.sendQuery("FILVER", new[] { filePars.Name, filePars.ClickAndGo.ToString() }, new int[] { 2 }, 0, true, sckHndl.socket.Configuration.Timeout);
-
+            if (answer == null)
+            {
+                return null;
+            }
+            sckHndl.socket.removeRequest(answer);
             return answer.Answer[1];
         }
 
@@ -492,7 +517,7 @@ namespace DrabeNo
             FileRequest fRqst = null;
             if (dwnrqst >= 0)
             {
-                foreach (FileRequest dwn in dwnRequests)
+                lock (dwnRequests) foreach (FileRequest dwn in dwnRequests)
                 {
                     if (dwn.Id == dwnrqst)
                     {
@@ -1267,6 +1292,8 @@ namespace DrabeNo
         #region objects
 
         #region set
+        private static Dictionary<string, XmlSerializer> Serializers = new Dictionary<string, XmlSerializer>();
+
         private short SetObject(string token, BaseObject obj, string[] properties, ref long objid)
         {
             checkThread();
@@ -1287,7 +1314,17 @@ namespace DrabeNo
                 }
             }
 
-            XmlSerializer xsSubmit = new XmlSerializer(obj.GetType(), attrOverrides);
+            // XmlSerializer builds a new assembly for every set of overrides, so each one is made once.
+            string key = obj.GetType().FullName + ":" + (properties == null ? "*" : String.Join(",", properties));
+            XmlSerializer xsSubmit;
+            lock (Serializers)
+            {
+                if (!Serializers.TryGetValue(key, out xsSubmit))
+                {
+                    xsSubmit = new XmlSerializer(obj.GetType(), attrOverrides);
+                    Serializers[key] = xsSubmit;
+                }
+            }
             StringWriter sww = new StringWriter();
             xsSubmit.Serialize(sww, obj);
             string xml = sww.ToString();
@@ -1469,6 +1506,23 @@ namespace DrabeNo
         #endregion
 
         #region json communication
+        /// <summary>
+        /// Lets BinaryFormatter read only the types that a DataTable is written with.
+        /// </summary>
+        private class DataTableBinder : SerializationBinder
+        {
+            private static readonly string[] Types = { "System.Data.DataTable", "System.Data.SerializationFormat", "System.Data.MappingType", "System.Data.DataSetDateTime", "System.Data.PropertyCollection", "System.Version", "System.UnitySerializationHolder", "System.Collections.ArrayList", "System.Collections.BitArray", "System.Collections.Hashtable" };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (!Types.Contains(typeName) || !(assemblyName.StartsWith("System.Data,") || assemblyName.StartsWith("mscorlib,")))
+                {
+                    throw new SerializationException(typeName);
+                }
+                return null;
+            }
+        }
+
         public Stream Service(Stream JSONdataStream)
         {
 
@@ -1513,8 +1567,7 @@ namespace DrabeNo
             }
             catch (Exception)
             {
-
-
+                rsp.Result = (short)ReturnType.UNKNOWN;
             }
 
 
@@ -1593,7 +1646,7 @@ namespace DrabeNo
                         rsp.Request.Finished = true;
                         DataTable dt = new DataTable();
                         dt.RemotingFormat = SerializationFormat.Binary;
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter() { Binder = new DataTableBinder() };
                         MemoryStream ms = new MemoryStream();
                         FileStream fs = new FileStream(talvavanRequest.Answer[2], FileMode.Open, FileAccess.Read);
                         byte[] data = new byte[fs.Length];
@@ -1622,6 +1675,7 @@ namespace DrabeNo
             }
             catch (Exception)
             {
+                rsp.Result = (short)ReturnType.UNKNOWN;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(rsp));
             return new MemoryStream(bytes);
@@ -1651,6 +1705,7 @@ namespace DrabeNo
             }
             catch (Exception)
             {
+                rsp.Result = (short)ReturnType.UNKNOWN;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(rsp));
             return new MemoryStream(bytes);
@@ -1836,10 +1891,15 @@ namespace DrabeNo
 
         private void checkThread()
         {
-            if (!thread.IsAlive)
+            lock (sckHndl)
             {
-                thread.Start();
-                Thread.Sleep(1000);
+                if (!thread.IsAlive)
+                {
+                    if (thread.ThreadState != System.Threading.ThreadState.Unstarted)
+                        thread = new Thread(startCommunication);
+                    thread.Start();
+                    Thread.Sleep(1000);
+                }
             }
         }
 
