@@ -120,6 +120,10 @@ namespace Tests
             Assert.Contains("-user:\"supervisor\" -pwd:\"secret\"", tail);
             Assert.Contains("-setup:4.6.0.12", tail);
             Assert.Contains("-standalone", tail);
+
+            context.Session["Pass"] = new string('p', 600);
+            Setup().Download("SupervisorClickAndGo");
+            Assert.Equal(500, context.Response.StatusCode);
         }
 
         [Fact]

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
 using System.Web.Mvc;
 using System.Web.Routing;
 using TalvavanPortal;
@@ -55,6 +58,17 @@ namespace Tests
         public void ServiceCheckFindsAllUp()
         {
             Assert.Equal("{\"result\":true,\"error\":\"\"}", PortalContext.Json(Home().ServiceCheck()));
+        }
+
+        [Fact]
+        public void ReleasedControllersCloseTheirClients()
+        {
+            foreach (Controller controller in new Controller[] { Home(), PortalContext.Controller<ReportController>(context), PortalContext.Controller<SetupController>(context) })
+            {
+                new DefaultControllerFactory().ReleaseController(controller);
+                foreach (FieldInfo field in controller.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => typeof(ICommunicationObject).IsAssignableFrom(f.FieldType)))
+                    Assert.Equal(CommunicationState.Closed, ((ICommunicationObject)field.GetValue(controller)).State);
+            }
         }
 
         [Fact]

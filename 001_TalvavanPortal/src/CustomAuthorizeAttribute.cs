@@ -25,8 +25,17 @@ namespace TalvavanPortal
                     TalvavanServiceReference.TalvavanServiceClient ccaservice = new TalvavanServiceReference.TalvavanServiceClient();
                     ccaservice.Endpoint.Address = new EndpointAddress(new Uri(ConfigurationManager.AppSettings.Get("TalvavanService")), ccaservice.Endpoint.Address.Identity, ccaservice.Endpoint.Address.Headers);
                     ccaservice.Open();
-                    short value = ccaservice.CheckToken((string)httpContext.Session["Token"]);
-                    ccaservice.Close();
+                    short value;
+                    try
+                    {
+                        value = ccaservice.CheckToken((string)httpContext.Session["Token"]);
+                        ccaservice.Close();
+                    }
+                    catch (Exception)
+                    {
+                        ccaservice.Abort();
+                        throw;
+                    }
                     if (value != 0)
                     {
                         result = false;

@@ -38,6 +38,24 @@ namespace TalvavanPortal.Controllers
             }
         }
 
+        /// <summary>
+        /// MVC disposes each controller after its request: its clients are closed then.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                foreach (ICommunicationObject client in new ICommunicationObject[] { ccaservice, ccaobjects })
+                {
+                    if (client.State != CommunicationState.Faulted)
+                        client.Close();
+                    else
+                        client.Abort();
+                }
+            }
+            base.Dispose(disposing);
+        }
+
         public ActionResult Error()
         {
             return View();

@@ -37,6 +37,21 @@ namespace TalvavanPortal.Controllers
             }
         }
 
+        /// <summary>
+        /// MVC disposes each controller after its request: its client is closed then.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                if (ccaservice.State != CommunicationState.Faulted)
+                    ccaservice.Close();
+                else
+                    ccaservice.Abort();
+            }
+            base.Dispose(disposing);
+        }
+
         //
         // GET: /Setup/
 
@@ -222,6 +237,14 @@ namespace TalvavanPortal.Controllers
 
                 UnicodeEncoding unicode = new UnicodeEncoding();
                 byte[] argByteC = unicode.GetBytes(argument);
+
+                // Arguments that do not fit the area would overwrite the sizes and the tail.
+                if (argByteC.Length > sizeB)
+                {
+                    Response.StatusCode = 500;
+                    Response.StatusDescription = "Arguments too long";
+                    return Content(string.Empty);
+                }
 
                 int intBShifting = bytes.Length - (sizeA + sizeB + 8);
                 for (int i = 0; i < argByteC.Length; i++)
