@@ -253,7 +253,7 @@ namespace DrabeNo
             }
             catch (Exception)
             {
-                ret = -5;
+                ret = (short)ReturnType.NO_DATA;
             }
 
             lock (dwnRequests) foreach (FileRequest fl in dwnRequests)
@@ -292,7 +292,7 @@ namespace DrabeNo
                 }
             }
             if (!flag)
-                ret = -5;
+                ret = (short)ReturnType.NO_DATA;
             return ret;
             #endregion
         }
@@ -344,7 +344,7 @@ namespace DrabeNo
 
                             if (bt != checksum)
                             {
-                                ret = -23;
+                                ret = (short)ReturnType.BAD_CRC;
                             }
 
 
@@ -384,13 +384,13 @@ namespace DrabeNo
                     }
                     else
                     {
-                        ret = -5;
+                        ret = (short)ReturnType.NO_DATA;
                     }
                     sckHndl.socket.removeRequest(answer);
                 }
                 else
                 {
-                    ret = -5;
+                    ret = (short)ReturnType.NO_DATA;
                 }
 
             }
@@ -508,7 +508,7 @@ namespace DrabeNo
 
             if(!AppFileNames.ContainsKey(file))
             {
-                ret = -19;
+                ret = (short)ReturnType.UNKNOWN_RESOURCE;
                 return ret;
             }
 
@@ -556,7 +556,7 @@ namespace DrabeNo
 
                         if ((long)bt != checksum)
                         {
-                            ret = -23;
+                            ret = (short)ReturnType.BAD_CRC;
                         }
 
                         double progress = ((double)offset / (double)length) * 100;
@@ -595,7 +595,7 @@ namespace DrabeNo
                 }
                 else
                 {
-                    ret = -5;
+                    ret = (short)ReturnType.NO_DATA;
                 }
                 
             }
@@ -757,7 +757,7 @@ namespace DrabeNo
                 }
             }
             if (!flag)
-                ret = -5;
+                ret = (short)ReturnType.NO_DATA;
             return ret;
             #endregion
         }
@@ -780,7 +780,7 @@ namespace DrabeNo
             }
             if (!flag)
             {
-                ret = -5;
+                ret = (short)ReturnType.NO_DATA;
             }
             else if (destroy)
             { 
@@ -816,7 +816,7 @@ namespace DrabeNo
                 }
                 else
                 {
-                    ret = -5;
+                    ret = (short)ReturnType.NO_DATA;
                 }
 
                 return ret;
@@ -874,7 +874,7 @@ namespace DrabeNo
                 }
                 else
                 {
-                    ret = -5;
+                    ret = (short)ReturnType.NO_DATA;
                 }
                 return ret;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Runtime.InteropServices;
+using System.Net.Sockets;
 
 namespace ContactCenter
 {
@@ -314,7 +315,7 @@ namespace ContactCenter
             // 10035 is reported while a non-blocking connect is still in progress, so it counts as
             // success. The final outcome is delivered later through the connected handler.
             bool bIgnoreErrorsWhichJustIndicateThatConnectIsInProgress =    (   ( nError == 0 ) ||      // no error
-                                                                                ( nError == 10035 ) );     // "operation would block", in these cases connect()/OnConnect handle the issue                                                                                                
+                                                                                ( nError == (int)SocketError.WouldBlock ) );     // "operation would block", in these cases connect()/OnConnect handle the issue                                                                                                
             return bIgnoreErrorsWhichJustIndicateThatConnectIsInProgress;
         } // end public function
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Net.Sockets;
 using System.Timers;
 using System.Threading;
 using ContactCenter;
@@ -86,10 +87,9 @@ namespace DrabeNo.Helpers
                             }
                             checkConnection(1);
                             contFaults++;
-                            // Ticks divided by 10000 gives milliseconds, so Timeout is read as
-                            // milliseconds: with Timeout 5000 the wait below ends about 5 s after this
-                            // point.
-                            long ticksStart = DateTime.Now.Ticks / 10000;
+                            // Timeout is read as milliseconds: with Timeout 5000 the wait below ends
+                            // about 5 s after this point.
+                            long ticksStart = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                             bool failed = false;
                             // Pumps socket events with no sleep until StartsReceived is set or Timeout
                             // has passed; in either case the outer loop then checks the connection
@@ -97,7 +97,7 @@ namespace DrabeNo.Helpers
                             while (!socket.StartsReceived && !failed)
                             {
                                 socket.DoEvents();
-                                if ((DateTime.Now.Ticks / 10000) > (ticksStart + socket.Configuration.Timeout))
+                                if ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) > (ticksStart + socket.Configuration.Timeout))
                                     failed = true;
                             }
                         }
@@ -149,9 +149,9 @@ namespace DrabeNo.Helpers
                 {
                     return true;
                 }
-                // Error 10056 disconnects the existing socket; any other failure rebuilds it
-                // through startSocket.
-                if (socket.GetLastError() == 10056)
+                // Error 10056 (already connected) disconnects the existing socket; any other failure
+                // rebuilds it through startSocket.
+                if (socket.GetLastError() == (int)SocketError.IsConnected)
                 {
                     socket.Disconnect();
                 }
@@ -166,7 +166,7 @@ namespace DrabeNo.Helpers
                 {
                     return true;
                 }
-                if (socket.GetLastError() == 10056)
+                if (socket.GetLastError() == (int)SocketError.IsConnected)
                 {
                     socket.Disconnect();
                 }
@@ -186,11 +186,11 @@ namespace DrabeNo.Helpers
             bool isTimeout = false;
             // Waits in one second steps for up to Timeout milliseconds, and returns null if the
             // socket is still not connected.
-            long startTimeTicks = DateTime.Now.Ticks / 10000;
+            long startTimeTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             while (!socket.IsConnected() && !isTimeout)
             {
-                System.Threading.Thread.Sleep(1000);
-                if ((DateTime.Now.Ticks / 10000) > startTimeTicks + socket.Configuration.Timeout) isTimeout = true;
+                Thread.Sleep(1000);
+                if ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) > startTimeTicks + socket.Configuration.Timeout) isTimeout = true;
             }
             if (!isTimeout)
             {

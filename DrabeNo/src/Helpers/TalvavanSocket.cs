@@ -68,9 +68,9 @@ namespace DrabeNo.Helpers
                 return req;
             lock (req)
             {
-                long end = DateTime.Now.Ticks / 10000 + tmout;
-                while (!req.Answered && DateTime.Now.Ticks / 10000 < end)
-                    Monitor.Wait(req, (int)Math.Max(1, end - DateTime.Now.Ticks / 10000));
+                long end = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond + tmout;
+                while (!req.Answered && DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond < end)
+                    Monitor.Wait(req, (int)Math.Max(1, end - DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond));
             }
             if (!req.Answered)
             {

@@ -1,4 +1,5 @@
 using System;
+using DrabeNo.Enums;
 
 namespace DrabeNo.Models
 {
@@ -9,7 +10,7 @@ namespace DrabeNo.Models
     public class CTScript : Task
     {
         private CTScript() : base(){
-            this.Type = 73;
+            this.Type = (int)ObjectType.CTSCRIPT;
         }
     }
 }

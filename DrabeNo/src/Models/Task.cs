@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using DrabeNo.Enums;
 
 namespace DrabeNo.Models
 {
@@ -54,7 +55,7 @@ namespace DrabeNo.Models
         /// </summary>
         private VBScript()
         {
-            Type = 72;
+            Type = (int)ObjectType.VBSCRIPT;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using DrabeNo.Enums;
 
 namespace DrabeNo.Models
 {
@@ -9,7 +10,7 @@ namespace DrabeNo.Models
     public class Vbscript : Task
     {
         private Vbscript() : base(){
-            this.Type = 72;
+            this.Type = (int)ObjectType.VBSCRIPT;
         }
     }
 }
