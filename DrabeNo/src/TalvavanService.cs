@@ -69,8 +69,7 @@ namespace DrabeNo
 
             if (Trace.CorrelationManager.ActivityId == Guid.Empty)
             {
-                Guid rootid = Guid.NewGuid();
-                Trace.CorrelationManager.ActivityId = rootid;
+                Trace.CorrelationManager.ActivityId = Guid.NewGuid();
             }
 
             thread = new Thread(startCommunication);
@@ -101,16 +100,14 @@ namespace DrabeNo
             short ret = 0;
             checkThread();
 
-            int offset = 0;
-            offset = sckHndl.socket.GetTimeOffset();
+            int offset = sckHndl.socket.GetTimeOffset();
 
             if (offset == Int32.MinValue)
             {
                 offset = 0;
             }
 
-            DateTime dtm = DateTime.Now;
-            dtm = dtm.AddSeconds(offset);
+            DateTime dtm = DateTime.Now.AddSeconds(offset);
 
             datetime = String.Format("{0}-{1}-{2} {3}:{4}:{5}", new string[] { ((dtm.Year > 9) ? dtm.Year.ToString() : "0" + dtm.Year), ((dtm.Month > 9) ? dtm.Month.ToString() : "0" + dtm.Month), ((dtm.Day > 9) ? dtm.Day.ToString() : "0" + dtm.Day), ((dtm.Hour > 9) ? dtm.Hour.ToString() : "0" + dtm.Hour), ((dtm.Minute > 9) ? dtm.Minute.ToString() : "0" + dtm.Minute), ((dtm.Second > 9) ? dtm.Second.ToString() : "0" + dtm.Second) });
 
@@ -348,7 +345,7 @@ namespace DrabeNo
                             }
 
 
-                            double progress = ((double)offset / (double)length) * 100;
+                            double progress = ((double)offset / length) * 100;
 
                             if (fRqst != null)
                             {
@@ -409,8 +406,7 @@ namespace DrabeNo
         {
             try
             {
-                TalvavanRequest answer = sckHndl.sendQuery("DWNFLE", new[] { token, path, offset.ToString(), size.ToString() }, CommandArgs["DWNFLE"], 2, true, sckHndl.socket.Configuration.Timeout, "Report");
-                return answer;
+                return sckHndl.sendQuery("DWNFLE", new[] { token, path, offset.ToString(), size.ToString() }, CommandArgs["DWNFLE"], 2, true, sckHndl.socket.Configuration.Timeout, "Report");
             }
             catch (Exception e)
             {
@@ -547,19 +543,16 @@ namespace DrabeNo
 
                         Int64.TryParse(answer.Answer[2], out length);
 
-                        long parent = answer.Parent;
-                        long id = (fRqst != null) ? fRqst.Id : -1;
-
                         Crc32 crc32 = new Crc32();
                         crc32.ComputeHash(answer.Bytes);
                         UInt32 bt = crc32.CrcValue;
 
-                        if ((long)bt != checksum)
+                        if (bt != checksum)
                         {
                             ret = (short)ReturnType.BAD_CRC;
                         }
 
-                        double progress = ((double)offset / (double)length) * 100;
+                        double progress = ((double)offset / length) * 100;
 
                         if (fRqst != null)
                         {
@@ -611,8 +604,7 @@ namespace DrabeNo
         {
             try
             {
-                TalvavanRequest answer = sckHndl.sendQuery("GETAPP", new[] { file, clickgo, "\u0008", offset.ToString(), size.ToString() }, CommandArgs["GETAPP"], 2, true, sckHndl.socket.Configuration.Timeout, "", dwnrqst);
-                return answer;
+                return sckHndl.sendQuery("GETAPP", new[] { file, clickgo, "\u0008", offset.ToString(), size.ToString() }, CommandArgs["GETAPP"], 2, true, sckHndl.socket.Configuration.Timeout, "", dwnrqst);
             }
             catch (Exception e)
             {
@@ -804,8 +796,7 @@ namespace DrabeNo
                     answer.Answer = answer.Answer.Skip(1).ToArray();
                     if (Convert.ToInt16(answer.Answer[0]) == 0 && !String.IsNullOrEmpty(answer.Answer[1]))
                     {
-                        List<object> Params = new List<object>();
-                        Params = DeserializeObjects(answer.Answer[1], "ReportParam", "Parameters");
+                        List<object> Params = DeserializeObjects(answer.Answer[1], "ReportParam", "Parameters");
                         parLst = Params.Select<object, ReportParam>(s => (ReportParam)s).ToList();
                     }
                     else
@@ -890,9 +881,7 @@ namespace DrabeNo
             checkThread();
             try
             {
-                short ret = 0;
-                ret = DownloadFile(token, path, -1, ref bytes);
-                return ret;
+                return DownloadFile(token, path, -1, ref bytes);
             }
             catch (Exception e)
             {
@@ -919,9 +908,7 @@ namespace DrabeNo
         #region agent
         public short GetAgents(string token, int[] ids, string[] properties, AgentSettings settings, ref List<Agent> objLst)
         {
-            short ret = 0;
-            ret = GetTypedObjects(token, ids, properties, settings, ref objLst);
-            return ret;
+            return GetTypedObjects(token, ids, properties, settings, ref objLst);
         }
 
         
@@ -1368,9 +1355,7 @@ namespace DrabeNo
             List<object> objs = new List<object>();
             string s = typeof(T).Name;
 
-            short ret = 0;
-
-            ret = GetObjects(token, s, BaseObject.getRequest(s, ids, properties, settings), ref objs);
+            short ret = GetObjects(token, s, BaseObject.getRequest(s, ids, properties, settings), ref objs);
 
             objLst = objs.Select<object, T>(s1 => (T)s1).ToList<T>();
 
@@ -1595,17 +1580,15 @@ namespace DrabeNo
                 {
                     string token = (string)request.Arguments["Token"];
                     List<int> ids = new List<int>();
-                    foreach (JToken val in (IEnumerable<JToken>)request.Arguments["Ids"])
+                    foreach (JToken val in request.Arguments["Ids"])
 	                {
-	                    int o = (int)val;
-                        ids.Add(o);
+                        ids.Add((int)val);
 	                }
                     
                     List<string> props = new List<string>();
-                    foreach (JToken val in (IEnumerable<JToken>)request.Arguments["Properties"])
+                    foreach (JToken val in request.Arguments["Properties"])
                     {
-                        string o = (string)val;
-                        props.Add(o);
+                        props.Add((string)val);
                     }
 
                     List<Report> objLst = new List<Report>();
@@ -1644,8 +1627,6 @@ namespace DrabeNo
                     if (talvavanRequest.Answered)
                     {
                         rsp.Request.Finished = true;
-                        DataTable dt = new DataTable();
-                        dt.RemotingFormat = SerializationFormat.Binary;
                         BinaryFormatter bf = new BinaryFormatter() { Binder = new DataTableBinder() };
                         MemoryStream ms = new MemoryStream();
                         FileStream fs = new FileStream(talvavanRequest.Answer[2], FileMode.Open, FileAccess.Read);
@@ -1654,7 +1635,7 @@ namespace DrabeNo
                         ms.Write(data, 0, (int)fs.Length);
                         ms.Position = 0;
                         fs.Close();
-                        dt = (DataTable)bf.Deserialize(ms);
+                        DataTable dt = (DataTable)bf.Deserialize(ms);
                         ms.Close();
                         if (dt.Rows.Count > 0)
                         {

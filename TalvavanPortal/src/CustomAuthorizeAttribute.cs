@@ -53,7 +53,6 @@ namespace TalvavanPortal
         {
             if (context.HttpContext.Request.IsAjaxRequest())
             {
-                var urlHelper = new UrlHelper(context.RequestContext);
                 context.Result = new JsonResult
                 {
                     Data = new { ErrorMessage = "NotAuthorized" },

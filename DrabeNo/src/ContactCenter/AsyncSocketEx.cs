@@ -291,8 +291,7 @@ namespace ContactCenter
         /// </summary>
         public static UInt32 FindPort(string HostAddress, string ClientType)
         {
-            UInt32 Port = _FindPort(HostAddress, ClientType);
-            return Port;
+            return _FindPort(HostAddress, ClientType);
         } //end public function
 
 
@@ -302,9 +301,7 @@ namespace ContactCenter
         /// </summary>
         public Boolean Create()
         {
-            bool isOk = _Create(m_SocketHandle, 0) == 1;
-            return isOk;
-            
+            return _Create(m_SocketHandle, 0) == 1;
         } // end public function
 
 
@@ -614,10 +611,7 @@ namespace ContactCenter
 
         public Int32 GetTimeOffset()
         {
-            Int32 shift = _GetTimeOffset(m_SocketHandle);
-            if (shift == Int32.MinValue)
-                return Int32.MinValue;
-            return shift;
+            return _GetTimeOffset(m_SocketHandle);
         } // end public function
         #endregion
 

@@ -43,8 +43,7 @@ namespace DrabeNo.Helpers
 
         public TalvavanSocket initSocket()
         {
-            TalvavanSocket socket = new TalvavanSocket();
-            return socket;
+            return new TalvavanSocket();
         }
         
         public void createSocket()

@@ -63,8 +63,7 @@ namespace TalvavanPortal.Controllers
 
         public ActionResult LogOn()
         {
-            Agent[] lst = {};
-            ViewBag.Agents = lst;
+            ViewBag.Agents = new Agent[0];
             return View();
         }
         
