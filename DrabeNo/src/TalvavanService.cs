@@ -274,7 +274,7 @@ namespace DrabeNo
 
         public short GetFileProgress(long rqst, ref int returncode, ref int progress, ref int received, ref int total)
         {
-            #region function defintion
+            #region function definition
             short ret = 0;
             bool flag = false;
             lock (dwnRequests) foreach (FileRequest fl in dwnRequests)
@@ -296,7 +296,7 @@ namespace DrabeNo
 
         private short DownloadFile(string token, string path, long dwnrqst, ref byte[] bytes)
         {
-            #region function defintion
+            #region function definition
             checkThread();
             FileRequest fRqst = null;
             if (dwnrqst >= 0)
@@ -1353,11 +1353,11 @@ namespace DrabeNo
         private short GetTypedObjects<T>(string token, int[] ids, string[] properties, BaseSettings settings, ref List<T> objLst)
         {
             List<object> objs = new List<object>();
-            string s = typeof(T).Name;
+            string otype = typeof(T).Name;
 
-            short ret = GetObjects(token, s, BaseObject.getRequest(s, ids, properties, settings), ref objs);
+            short ret = GetObjects(token, otype, BaseObject.getRequest(otype, ids, properties, settings), ref objs);
 
-            objLst = objs.Select<object, T>(s1 => (T)s1).ToList<T>();
+            objLst = objs.Select<object, T>(obj => (T)obj).ToList<T>();
 
             return ret;
         }
@@ -1439,7 +1439,7 @@ namespace DrabeNo
         #region deserialization
         public List<object> DeserializeObjects(string xmlobj, string otype, string parentnode = "")
         {
-            #region function defintion
+            #region function definition
             List<object> objLst = new List<object>();
 
             string oXml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n" + xmlobj;
@@ -1471,7 +1471,7 @@ namespace DrabeNo
         }
 
         /// <summary>
-        /// Removes the xsi:type="xs:tyoeName" in case an object is detected.
+        /// Removes the xsi:type="xs:typeName" in case an object is detected.
         /// </summary>
         /// <param name="xml">the xml to be checked</param>
         /// <returns>the xml without the type attributes</returns>

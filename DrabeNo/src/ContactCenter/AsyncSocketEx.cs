@@ -354,13 +354,13 @@ namespace ContactCenter
             // characters. "abc" gives (3 + 2) * 2 = 10 bytes, and null is treated as "", giving 4
             // bytes.
             int nLengthInBytes = (Text.Length + 2) * 2;
-            IntPtr teststr = Marshal.AllocHGlobal(nLengthInBytes);
-            _GetSafeString(Text, teststr, nLengthInBytes);
+            IntPtr pSafeText = Marshal.AllocHGlobal(nLengthInBytes);
+            _GetSafeString(Text, pSafeText, nLengthInBytes);
             // The result is copied into a managed string before the buffer is freed. Reversing
             // these two lines would read freed memory.
-            string routevalue = Marshal.PtrToStringAuto(teststr);
-            Marshal.FreeHGlobal(teststr);
-            return routevalue;
+            string safeText = Marshal.PtrToStringAuto(pSafeText);
+            Marshal.FreeHGlobal(pSafeText);
+            return safeText;
         }
 
         public void SendData(byte[] Data)
@@ -686,14 +686,14 @@ namespace ContactCenter
         {
             // The output buffer has a fixed size whatever the input length. 256 bytes hold 128
             // UTF-16 characters, terminator included.
-            const int InputBufferSize = 256;
+            const int OutputBufferSize = 256;
             if (inputStr == null)
                 inputStr = "";
-            IntPtr outputStr = Marshal.AllocHGlobal(InputBufferSize);
-            _EncryptString(inputStr, outputStr, InputBufferSize);
-            string routevalue = Marshal.PtrToStringAuto(outputStr);
+            IntPtr outputStr = Marshal.AllocHGlobal(OutputBufferSize);
+            _EncryptString(inputStr, outputStr, OutputBufferSize);
+            string encrypted = Marshal.PtrToStringAuto(outputStr);
             Marshal.FreeHGlobal(outputStr);
-            return routevalue;
+            return encrypted;
         }
         #endregion
 

@@ -173,12 +173,12 @@ namespace TalvavanPortal.Controllers
             return File(fileContent, System.Net.Mime.MediaTypeNames.Application.Octet, filename);
         }
 
-        private string getParValue(ReportParam prm, string[] pser)
+        private string getParValue(ReportParam prm, string[] pairs)
         {
             var result = "";
             var from = "";
             var to = "";
-            foreach (var p in pser)
+            foreach (var p in pairs)
             {
                 if (p != "")
                 {

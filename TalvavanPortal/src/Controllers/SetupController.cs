@@ -227,13 +227,13 @@ namespace TalvavanPortal.Controllers
                 // Usable tail size to shift the byte for command line parameters sizes
                 var sizeB = BitConverter.ToInt32(listB.ToArray(), 0);
 
-                var cc = ccaservice.GetTalvavanConfiguration();
+                var config = ccaservice.GetTalvavanConfiguration();
 
-                argument = "supervisor.exe -talvavan:" + cc.TalvavanExternalAddress;
+                argument = "supervisor.exe -talvavan:" + config.TalvavanExternalAddress;
                 if (!string.IsNullOrEmpty(username) && !username.Equals("-1"))
                     argument = argument + " -user:\"" + username + "\" -pwd:\"" + pass + "\"";
 
-                argument = argument + " -setup:" + version + " -workspace:" + cc.DefaultWorkspace + " -locationid:" + cc.DefaultTalvavanLocation + " -standalone";
+                argument = argument + " -setup:" + version + " -workspace:" + config.DefaultWorkspace + " -locationid:" + config.DefaultTalvavanLocation + " -standalone";
 
                 UnicodeEncoding unicode = new UnicodeEncoding();
                 byte[] argByteC = unicode.GetBytes(argument);
